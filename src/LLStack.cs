@@ -1,0 +1,9 @@
+namespace BrasaTor
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class LLStack
+    {
+    }
+}
