@@ -33,9 +33,9 @@ namespace BrasaTor
         /// InitKeywords silently omits it.
         /// </summary>
         public static int[] KEYWORD_TOKENS = new int[] {
-      (int)TOKENS.T_IF,   (int)TOKENS.T_ELSE,  (int)TOKENS.T_RETURN,   (int)TOKENS.T_THREAD, (int)TOKENS.T_WHILE,
-      (int)TOKENS.T_FOR,  (int)TOKENS.T_DO,    (int)TOKENS.T_FUNCTION, (int)TOKENS.T_BREAK,  (int)TOKENS.T_CONTINUE,
-      (int)TOKENS.T_GOTO, (int)TOKENS.T_LABEL
+      (int)TOKEN_ENUM.TK_IF,   (int)TOKEN_ENUM.TK_ELSE,  (int)TOKEN_ENUM.TK_RETURN,   (int)TOKEN_ENUM.TK_VAR, (int)TOKEN_ENUM.TK_WHILE,
+      (int)TOKEN_ENUM.TK_FOR,  (int)TOKEN_ENUM.TK_DO,    (int)TOKEN_ENUM.TK_FUNC, (int)TOKEN_ENUM.TK_BREAK,  (int)TOKEN_ENUM.TK_CONTINUE,
+      (int)TOKEN_ENUM.TK_PROTOTYPE, (int)TOKEN_ENUM.TK_EXIT
     };
     };
 }

@@ -259,7 +259,7 @@ namespace BrasaTor
 
             // Anything that is not a keyword is registered with the parser, which returns the id
             // carried by the token.
-            return new Token((int)TOKENS.T_IDENTIFIER, m_P.AddID(tmp));
+            return new Token((int)TOKEN_ENUM.TK_ID, m_P.AddID(tmp));
         }
 
         // Get the next token from the stream. This is a bit convoluted but formatted well, I think.
@@ -281,24 +281,24 @@ namespace BrasaTor
                         m_line++; break;
 
                     case Globals.ENDOFSCRIPT:
-                        tok = new Token((int)TOKENS.T_EOF); return tok;
+                        tok = new Token((int)TOKEN_ENUM.TK_ENDOFSCRIPT); return tok;
 
                     case '+':
-                        if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKENS.T_ADD_ASSIGN); return tok; }
-                        else if (m_char2 == '+') { NextChar(); tok = new Token((int)TOKENS.T_INC); return tok; }
+                        if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_PLSE); return tok; }
+                        else if (m_char2 == '+') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_INC); return tok; }
                         else { tok = new Token('+'); return tok; }
 
                     case '-':
-                        if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKENS.T_SUB_ASSIGN); return tok; }
-                        else if (m_char2 == '-') { NextChar(); tok = new Token((int)TOKENS.T_DEC); return tok; }
+                        if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_MNSE); return tok; }
+                        else if (m_char2 == '-') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_DEC); return tok; }
                         else { tok = new Token('-'); return tok; }
 
                     case '*':
-                        if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKENS.T_MUL_ASSIGN); return tok; }
+                        if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_MULE); return tok; }
                         else { tok = new Token('*'); return tok; }
 
                     case '/':
-                        if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKENS.T_DIV_ASSIGN); return tok; }
+                        if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_DIVE); return tok; }
                         else if (m_char2 == '/') { NextChar(); while ((char)m_char2 != '\n' && m_char2 != Globals.ENDOFSCRIPT) NextChar(); }   //  ignore line comment
                         else if (m_char2 == '*') { NextChar(); EatSlashStarComment(); }                     // ignore /* */ comment
                         else { tok = new Token('/'); return tok; }
@@ -308,11 +308,11 @@ namespace BrasaTor
                     case '#': while ((char)m_char2 != '\n' && m_char2 != Globals.ENDOFSCRIPT) NextChar(); break;
 
                     case '%':
-                        if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKENS.T_MOD_ASSIGN); return tok; }
+                        if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_MODE); return tok; }
                         else { tok = new Token('%'); return tok; }
 
                     case '.':
-                        if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKENS.T_CAT_ASSIGN); return tok; }
+                        if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_CATE); return tok; }
                         else { tok = new Token('.'); return tok; }
 
                     // "<<=" needs two characters of lookahead, so the first '<' is consumed before
@@ -321,42 +321,42 @@ namespace BrasaTor
                         if (m_char2 == '<')
                         {
                             NextChar();
-                            if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKENS.T_SHL_ASSIGN); return tok; }
-                            else { tok = new Token((int)TOKENS.T_SHL); return tok; }
+                            if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_SHLE); return tok; }
+                            else { tok = new Token((int)TOKEN_ENUM.TK_SHL); return tok; }
                         }
-                        else if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKENS.T_LE); return tok; }
+                        else if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_LE); return tok; }
                         else { tok = new Token('<'); return tok; }
 
                     case '>':
                         if (m_char2 == '>')
                         {
                             NextChar();
-                            if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKENS.T_SHR_ASSIGN); return tok; }
-                            else { tok = new Token((int)TOKENS.T_SHR); return tok; }
+                            if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_SHRE); return tok; }
+                            else { tok = new Token((int)TOKEN_ENUM.TK_SHR); return tok; }
                         }
-                        else if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKENS.T_GE); return tok; }
+                        else if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_GE); return tok; }
                         else { tok = new Token('>'); return tok; }
 
                     case '&':
-                        if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKENS.T_AND_ASSIGN); return tok; }
-                        else if (m_char2 == '&') { NextChar(); tok = new Token((int)TOKENS.T_LAND); return tok; }
+                        if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_ANDE); return tok; }
+                        else if (m_char2 == '&') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_LAND); return tok; }
                         else { tok = new Token('&'); return tok; }
 
                     case '|':
-                        if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKENS.T_OR_ASSIGN); return tok; }
-                        else if (m_char2 == '|') { NextChar(); tok = new Token((int)TOKENS.T_LOR); return tok; }
+                        if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_ORE); return tok; }
+                        else if (m_char2 == '|') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_LOR); return tok; }
                         else { tok = new Token('|'); return tok; }
 
                     case '^':
-                        if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKENS.T_XOR_ASSIGN); return tok; }
+                        if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_XORE); return tok; }
                         else { tok = new Token('^'); return tok; }
 
                     case '!':
-                        if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKENS.T_NE); return tok; }
+                        if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_NE); return tok; }
                         else { tok = new Token('!'); return tok; }
 
                     case '=':
-                        if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKENS.T_EQ); return tok; }
+                        if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_EQUAL); return tok; }
                         else { tok = new Token('='); return tok; }
 
                     case '(': case ')': case ',': case ':': case ';': case '?':
@@ -366,14 +366,14 @@ namespace BrasaTor
 
                     case '\'':
                     case '"':
-                        tok = new Token((int)TOKENS.T_CONSTANT, ReadStrConst());
+                        tok = new Token((int)TOKEN_ENUM.TK_CONST, ReadStrConst());
                         return tok;
 
                     case '0':
                         // Both NextChar calls skip "0x", leaving m_char on the first hex digit.
-                        if (m_char2 == 'x') { NextChar(); NextChar(); tok = new Token((int)TOKENS.T_CONSTANT, ReadHexConst()); return tok; }
-                        else if (m_char2 >= '0' && m_char2 <= '7') { NextChar(); tok = new Token((int)TOKENS.T_CONSTANT, ReadOctConst()); return tok; }
-                        else { tok = new Token((int)TOKENS.T_CONSTANT, 1); return tok; }
+                        if (m_char2 == 'x') { NextChar(); NextChar(); tok = new Token((int)TOKEN_ENUM.TK_CONST, ReadHexConst()); return tok; }
+                        else if (m_char2 >= '0' && m_char2 <= '7') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_CONST, ReadOctConst()); return tok; }
+                        else { tok = new Token((int)TOKEN_ENUM.TK_CONST, 1); return tok; }
 
                     case '1':
                     case '2':
@@ -384,7 +384,7 @@ namespace BrasaTor
                     case '7':
                     case '8':
                     case '9':
-                        tok = new Token((int)TOKENS.T_CONSTANT, ReadDecConst());
+                        tok = new Token((int)TOKEN_ENUM.TK_CONST, ReadDecConst());
                         return tok;
 
                     default:

@@ -13,6 +13,24 @@ namespace BrasaTor
 		private Token m_lookahead;
 		private Token m_lookahead2;
 
+		public Parser (State S, Inputter inputter) {
+			m_S = S;
+			m_ids = new PrilaRoVector ();
+			m_breakstack = new PrilaRoStack ();
+			m_contstack = new PrilaRoStack ();
+			m_lookahead = new Token ("");
+			m_lookahead2 = new Token ("");
+			m_L = new Lexer (S, this, inputter);
+
+			// Functions added with AddFunc before Create become identifiers, so scripts can call
+			// them by name; the id is the index in m_funcs.
+			for (int i = 0; i < m_S.m_funcs.Size (); i++) {
+				Identifier id = (Identifier)m_ids[AddID (((Function)m_S.m_funcs[i]).name)];
+				id.type = ID_TYPE.ID_FUNC;
+				id.id = i;
+			}
+		}
+
 		public void NextTok () {
 			// Type -2 on the second lookahead marks an empty pipeline, so the first call fills
 			// both slots. Later calls shift the second token into the first and read one new
@@ -88,13 +106,13 @@ namespace BrasaTor
 		public void Start () {
 			NextTok();
 			
-			while (m_lookahead.type != Token.TK_EOF) {
+			while (m_lookahead.type != (int)TOKEN_ENUM.TK_ENDOFSCRIPT) {
 				Stmt ();
 			}
 
 			// The ABORT at the end means execution stops after the top-level code instead of
 			// running into the appended function bodies.
-			AddOpcode (Opcode.OP_ABORT, m_lookahead.line, 0);
+			AddOpcode ((int)OPCODES.OP_DONE, m_lookahead.line, 0);
 			
 			// A prototype with no definition later is only found here, after the whole script has
 			// been read.
@@ -108,37 +126,37 @@ namespace BrasaTor
 		
 		public void Stmt () {
 			switch (m_lookahead.type) {
-				case Token.TK_IF:
+				case (int)TOKEN_ENUM.TK_IF:
 					IfStmt ();
 					break;
-				case Token.TK_WHILE:
+				case (int)TOKEN_ENUM.TK_WHILE:
 					WhileStmt ();
 					break;
-				case Token.TK_DO:
+				case (int)TOKEN_ENUM.TK_DO:
 					DoStmt ();
 					break;
-				case Token.TK_FOR:
+				case (int)TOKEN_ENUM.TK_FOR:
 					ForStmt ();
 					break;
-				case Token.TK_BREAK:
+				case (int)TOKEN_ENUM.TK_BREAK:
 					BreakStmt ();
 					break;
-				case Token.TK_CONTINUE:
+				case (int)TOKEN_ENUM.TK_CONTINUE:
 					ContinueStmt ();
 					break;
-				case Token.TK_VAR:
+				case (int)TOKEN_ENUM.TK_VAR:
 					DeclStmt ();
 					break;
-				case Token.TK_FUNC:
+				case (int)TOKEN_ENUM.TK_FUNC:
 					FuncStmt ();
 					break;
-				case Token.TK_RETURN:
+				case (int)TOKEN_ENUM.TK_RETURN:
 					ReturnStmt ();
 					break;
-				case Token.TK_PROTOTYPE:
+				case (int)TOKEN_ENUM.TK_PROTOTYPE:
 					PrototypeStmt ();
 					break;
-				case Token.TK_EXIT:
+				case (int)TOKEN_ENUM.TK_EXIT:
 					ExitStmt ();
 					break;
 				case '{':
@@ -157,27 +175,27 @@ namespace BrasaTor
 			int falselabel = m_S.RegLabel();
 			int exitlabel = m_S.RegLabel();
 			
-			Match (Token.TK_IF);
+			Match ((int)TOKEN_ENUM.TK_IF);
 			Match ('(');
 			Expr ();
 			Match (')');
 			// JFALSE jumps over the then-branch. The JMP after it skips the else-branch. Both
 			// labels land on NOOPs, so a jump always has an opcode to target.
-			AddOpcode (Opcode.OP_JFALSE, m_lookahead.line, falselabel);
+			AddOpcode ((int)OPCODES.OP_JF, m_lookahead.line, falselabel);
 			ScopeUp();
 			Stmt ();
 			ScopeDown();
-			AddOpcode(Opcode.OP_JMP, m_lookahead.line, exitlabel);
-			m_S.SetLabel (falselabel, AddOpcode(Opcode.OP_NOOP, m_lookahead.line, 0));
+			AddOpcode((int)OPCODES.OP_JMP, m_lookahead.line, exitlabel);
+			m_S.SetLabel (falselabel, AddOpcode((int)OPCODES.OP_NOOP, m_lookahead.line, 0));
 
-			if (m_lookahead.type == Token.TK_ELSE) {
-				Match (Token.TK_ELSE);
+			if (m_lookahead.type == (int)TOKEN_ENUM.TK_ELSE) {
+				Match ((int)TOKEN_ENUM.TK_ELSE);
 				Stmt();
 			}
 
 			// The exit label is set even when there is no else, in which case it directly follows
 			// the false label.
-			m_S.SetLabel (exitlabel, AddOpcode(Opcode.OP_NOOP, m_lookahead.line, 0));
+			m_S.SetLabel (exitlabel, AddOpcode((int)OPCODES.OP_NOOP, m_lookahead.line, 0));
 		}
 		
 		public void WhileStmt () {
@@ -188,19 +206,19 @@ namespace BrasaTor
 			m_breakstack.Push (exitlabel);
 			m_contstack.Push (cond);
 			
-			Match (Token.TK_WHILE);
+			Match ((int)TOKEN_ENUM.TK_WHILE);
 			Match ('(');
 			// The condition label is placed before the condition code, so both continue and the
 			// loop-back jump test the condition again.
-			m_S.SetLabel (cond, AddOpcode (Opcode.OP_NOOP, line, 0));
+			m_S.SetLabel (cond, AddOpcode ((int)OPCODES.OP_NOOP, line, 0));
 			Expr ();
 			Match (')');
-			AddOpcode (Opcode.OP_JFALSE, line, exitlabel);
+			AddOpcode ((int)OPCODES.OP_JF, line, exitlabel);
 			ScopeUp();
 			Stmt ();
 			ScopeDown();
-			AddOpcode (Opcode.OP_JMP, line, cond);
-			m_S.SetLabel (exitlabel, AddOpcode (Opcode.OP_NOOP, line, 0));
+			AddOpcode ((int)OPCODES.OP_JMP, line, cond);
+			m_S.SetLabel (exitlabel, AddOpcode ((int)OPCODES.OP_NOOP, line, 0));
 
 			m_breakstack.Pop ();
 			m_contstack.Pop ();
@@ -215,24 +233,24 @@ namespace BrasaTor
 			m_breakstack.Push (exitlabel);
 			m_contstack.Push (cond);
 			
-			Match (Token.TK_DO);
-			m_S.SetLabel (loop, AddOpcode (Opcode.OP_NOOP, line, 0));
+			Match ((int)TOKEN_ENUM.TK_DO);
+			m_S.SetLabel (loop, AddOpcode ((int)OPCODES.OP_NOOP, line, 0));
 			ScopeUp();
 			Stmt ();
 			ScopeDown();
 
 			int line2 = m_lookahead.line;
-			Match (Token.TK_WHILE);
+			Match ((int)TOKEN_ENUM.TK_WHILE);
 			Match ('(');
-			m_S.SetLabel (cond, AddOpcode (Opcode.OP_NOOP, line2, 0));
+			m_S.SetLabel (cond, AddOpcode ((int)OPCODES.OP_NOOP, line2, 0));
 			Expr ();
 			int line3 = m_lookahead.line;
 			Match (')');
 			Match (';');
 			// JTRUE jumps back to the body start. Continue goes to the condition, not to the body,
 			// so a do-loop still tests before repeating.
-			AddOpcode (Opcode.OP_JTRUE, line3, loop);
-			m_S.SetLabel (exitlabel, AddOpcode (Opcode.OP_NOOP, line3, 0));
+			AddOpcode ((int)OPCODES.OP_JT, line3, loop);
+			m_S.SetLabel (exitlabel, AddOpcode ((int)OPCODES.OP_NOOP, line3, 0));
 
 			m_breakstack.Pop ();
 			m_contstack.Pop ();
@@ -246,7 +264,7 @@ namespace BrasaTor
 			int exit = m_S.RegLabel();
 			int line = m_lookahead.line;
 			
-			Match (Token.TK_FOR);
+			Match ((int)TOKEN_ENUM.TK_FOR);
 			Match ('(');
 			// The outer scope holds variables declared in the init clause. It is closed only after
 			// the body, so those variables are visible in the condition, the step and the body.
@@ -258,7 +276,7 @@ namespace BrasaTor
 			// there's always a ; from this loop or the last
 			// sucks that statement must handle the ';'
 
-			m_S.SetLabel (topcond, AddOpcode(Opcode.OP_NOOP, line, 0));
+			m_S.SetLabel (topcond, AddOpcode((int)OPCODES.OP_NOOP, line, 0));
 			// Break and continue targets are pushed after the init clause, so a break there cannot
 			// bind to this loop.
 			m_breakstack.Push (exit);
@@ -266,20 +284,20 @@ namespace BrasaTor
 			
 			if (m_lookahead.type != ';') {
 				Expr ();
-				AddOpcode (Opcode.OP_JFALSE, line, exit);
+				AddOpcode ((int)OPCODES.OP_JF, line, exit);
 			}
 			Match(';');
 			
 			// The step code is emitted before the body but reached only through the bottom label.
 			// Order at run time: condition, jump to body, body, step, back to condition.
-			AddOpcode (Opcode.OP_JMP, line, loop);
-			m_S.SetLabel (bottomcond, AddOpcode (Opcode.OP_NOOP, line, 0));
+			AddOpcode ((int)OPCODES.OP_JMP, line, loop);
+			m_S.SetLabel (bottomcond, AddOpcode ((int)OPCODES.OP_NOOP, line, 0));
 
 			while (m_lookahead.type != ')') {
 				Expr ();
 				// Each step expression leaves a value on the stack, which is popped. In
 				// "for(;;i++,j++)" this gives two POPs.
-				AddOpcode (Opcode.OP_POP, line, 0);
+				AddOpcode ((int)OPCODES.OP_POP, line, 0);
 				if (m_lookahead.type != ')') {
 					Match (',');
 				}
@@ -287,9 +305,9 @@ namespace BrasaTor
 			}
 			Match (')');
 			 
-			AddOpcode (Opcode.OP_JMP, line, topcond);
+			AddOpcode ((int)OPCODES.OP_JMP, line, topcond);
 			
-			m_S.SetLabel (loop, AddOpcode (Opcode.OP_NOOP, line, 0));
+			m_S.SetLabel (loop, AddOpcode ((int)OPCODES.OP_NOOP, line, 0));
 			
 			ScopeUp();
 			Stmt ();
@@ -297,8 +315,8 @@ namespace BrasaTor
 			
 			// Continue jumps here, and this opcode goes to the step expressions before the
 			// condition is tested again.
-			m_S.SetLabel (cont, AddOpcode (Opcode.OP_JMP, m_lookahead.line, bottomcond));
-			m_S.SetLabel (exit, AddOpcode (Opcode.OP_NOOP, m_lookahead.line, 0));
+			m_S.SetLabel (cont, AddOpcode ((int)OPCODES.OP_JMP, m_lookahead.line, bottomcond));
+			m_S.SetLabel (exit, AddOpcode ((int)OPCODES.OP_NOOP, m_lookahead.line, 0));
 			
 			ScopeDown();
 			m_breakstack.Pop ();
@@ -307,29 +325,29 @@ namespace BrasaTor
 		
 		public void BreakStmt () {
 			int line = m_lookahead.line;
-			Match (Token.TK_BREAK);
+			Match ((int)TOKEN_ENUM.TK_BREAK);
 			Match (';');
 			if (m_breakstack.Size() == 0)
 				m_S.Error (line, "Illegal break");
 			// Top is called even after "Illegal break". This is safe only if Error does not
 			// return.
-			AddOpcode (Opcode.OP_JMP, line, (int)m_breakstack.Top());
+			AddOpcode ((int)OPCODES.OP_JMP, line, (int)m_breakstack.Top());
 		}
 
 		public void ContinueStmt () {
 			int line = m_lookahead.line;
-			Match (Token.TK_CONTINUE);
+			Match ((int)TOKEN_ENUM.TK_CONTINUE);
 			Match (';');
 			if (m_contstack.Size() == 0)
 				m_S.Error (line, "Illegal continue");
-			AddOpcode (Opcode.OP_JMP, line, (int)m_contstack.Top());
+			AddOpcode ((int)OPCODES.OP_JMP, line, (int)m_contstack.Top());
 		}
 		
 		public void DeclStmt () {
-			Match (Token.TK_VAR);
+			Match ((int)TOKEN_ENUM.TK_VAR);
 			while (true) {
-				if (m_lookahead.type != Token.TK_ID) {
-					Match (Token.TK_ID);
+				if (m_lookahead.type != (int)TOKEN_ENUM.TK_ID) {
+					Match ((int)TOKEN_ENUM.TK_ID);
 				}
 				
 				// For an identifier token the id field is its index in m_ids, as returned by
@@ -342,7 +360,7 @@ namespace BrasaTor
 					m_S.Error (line, id.name + " already declared");
 				}
 
-				Match (Token.TK_ID);
+				Match ((int)TOKEN_ENUM.TK_ID);
 				if (m_lookahead.type == '=') {
 					Match ('=');
 					// The initializer is compiled before the name is marked as a variable, so "var
@@ -350,7 +368,7 @@ namespace BrasaTor
 					Expr ();
 				}
 				else {
-					AddOpcode (Opcode.OP_ZERO, line, 0);
+					AddOpcode ((int)OPCODES.OP_PUSH, line, 0);
 				}
 
 				id = (Identifier)m_ids[i];
@@ -362,7 +380,8 @@ namespace BrasaTor
 					m_S.Error (line, "Ran out of variables!");
 				}
 
-				AddOpcode (Opcode.OP_STORE, line, id.id);
+				AddOpcode ((int)OPCODES.OP_SETVAR, line, id.id);
+				AddOpcode ((int)OPCODES.OP_POP, line, 0);
 				
 				if (m_lookahead.type == ';') {
 					Match (';');
@@ -388,9 +407,9 @@ namespace BrasaTor
 			
 			ScopeUp();
 
-			Match (Token.TK_FUNC);
-			if (m_lookahead.type != Token.TK_ID) {
-				Match (Token.TK_ID);
+			Match ((int)TOKEN_ENUM.TK_FUNC);
+			if (m_lookahead.type != (int)TOKEN_ENUM.TK_ID) {
+				Match ((int)TOKEN_ENUM.TK_ID);
 			}
 			int i = m_lookahead.id;
 			Identifier id = (Identifier)m_ids[i];
@@ -410,12 +429,12 @@ namespace BrasaTor
 			
 			string id_name = id.name;
 
-			Match (Token.TK_ID);
+			Match ((int)TOKEN_ENUM.TK_ID);
 			Match ('(');
 			// The body is emitted inline among the top-level code, so a jump around it keeps
 			// straight-line execution from entering it.
-			AddOpcode (Opcode.OP_JMP, line, skipdeflabel);
-			m_S.SetLabel (deflabel, AddOpcode (Opcode.OP_NOOP, line, 0));
+			AddOpcode ((int)OPCODES.OP_JMP, line, skipdeflabel);
+			m_S.SetLabel (deflabel, AddOpcode ((int)OPCODES.OP_NOOP, line, 0));
 
 			int params_ = 0;
 			if (m_lookahead.type != ')') {
@@ -427,7 +446,7 @@ namespace BrasaTor
 					if (m_lookahead.type == ')') {
 						break;
 					}
-					if (m_lookahead.type != Token.TK_ID)
+					if (m_lookahead.type != (int)TOKEN_ENUM.TK_ID)
 						m_S.Error (m_lookahead.line, "Expected identifier");
 					
 					int pi = m_lookahead.id;
@@ -443,7 +462,7 @@ namespace BrasaTor
 					if (p.id == -1) m_S.Error(m_lookahead.line, "Ran out of variables!");
 					params_ids.Push(p.id);
 					params_lines.Push(m_lookahead.line);
-					Match (Token.TK_ID);
+					Match ((int)TOKEN_ENUM.TK_ID);
 					if (m_lookahead.type != ')') {
 						Match (',');
 					}
@@ -454,8 +473,8 @@ namespace BrasaTor
 				// Arguments arrive with the last one on top of the stack. Popping the ids in
 				// reverse stores them in order. For f(a,b), b is stored first, then a.
 				while (params_ids.Size () > 0) { 
-					AddOpcode (Opcode.OP_STORE, (int)params_lines.Top(), (int)params_ids.Top());
-					AddOpcode (Opcode.OP_POP, (int)params_lines.Top(), 0);
+					AddOpcode ((int)OPCODES.OP_SETVAR, (int)params_lines.Top(), (int)params_ids.Top());
+					AddOpcode ((int)OPCODES.OP_POP, (int)params_lines.Top(), 0);
 					params_ids.Pop();
 					params_lines.Pop();
 				}
@@ -493,11 +512,11 @@ namespace BrasaTor
 			m_infunc = false;
 
 			// Falling off the end of a body returns 0, the same as a bare "return;".
-			AddOpcode (Opcode.OP_ZERO, line, 0);
-			AddOpcode (Opcode.OP_RET, line, 0);
+			AddOpcode ((int)OPCODES.OP_PUSH, line, 0);
+			AddOpcode ((int)OPCODES.OP_RETURN, line, 0);
 			ScopeDown();
 			
-			m_S.SetLabel (skipdeflabel, AddOpcode (Opcode.OP_NOOP, line, 0));
+			m_S.SetLabel (skipdeflabel, AddOpcode ((int)OPCODES.OP_NOOP, line, 0));
 
 			((Function)m_S.m_funcs[findex]).vars = m_funcvars;
 			m_funcvars = 0;
@@ -509,7 +528,7 @@ namespace BrasaTor
 			}
 			
 			int line = m_lookahead.line;
-			Match (Token.TK_PROTOTYPE);
+			Match ((int)TOKEN_ENUM.TK_PROTOTYPE);
 			// The name is read from the lookahead before Match checks that it is an identifier.
 			int i = m_lookahead.id;
 			Identifier id = (Identifier)m_ids[i];
@@ -525,14 +544,14 @@ namespace BrasaTor
 			string id_name = id.name;
 	
 			int params_ = 0;
-			Match (Token.TK_ID);
+			Match ((int)TOKEN_ENUM.TK_ID);
 			Match ('(');
 			
 			// just count the identifiers - thats all a prototype tells us
 			if (m_lookahead.type != ')') {
 				while (true) {
-					if (m_lookahead.type != Token.TK_ID) {
-						Match (Token.TK_ID);
+					if (m_lookahead.type != (int)TOKEN_ENUM.TK_ID) {
+						Match ((int)TOKEN_ENUM.TK_ID);
 					}
 					
 					Identifier par = (Identifier)m_ids[m_lookahead.id];
@@ -542,7 +561,7 @@ namespace BrasaTor
 						m_S.Error (m_lookahead.line, par.name + " already declared");
 					}
 					
-					Match (Token.TK_ID);
+					Match ((int)TOKEN_ENUM.TK_ID);
 					params_++;
 					
 					if (m_lookahead.type != ')') {
@@ -569,8 +588,8 @@ namespace BrasaTor
 		}
 		
 		public void ExitStmt () {
-			AddOpcode (Opcode.OP_ABORT, m_lookahead.line, 0);
-			Match (Token.TK_EXIT);
+			AddOpcode ((int)OPCODES.OP_DONE, m_lookahead.line, 0);
+			Match ((int)TOKEN_ENUM.TK_EXIT);
 			Match (';');
 		}
 
@@ -581,16 +600,16 @@ namespace BrasaTor
 				m_S.Error (m_lookahead.line, "Illegal return");
 			}
 			
-			Match (Token.TK_RETURN);
+			Match ((int)TOKEN_ENUM.TK_RETURN);
 			
 			if (m_lookahead.type == ';') {
-				AddOpcode (Opcode.OP_ZERO, m_lookahead.line, 0);
+				AddOpcode ((int)OPCODES.OP_PUSH, m_lookahead.line, 0);
 			}
 			else {
 				Expr ();
 			}
 
-			AddOpcode (Opcode.OP_RET, m_lookahead.line, 0);
+			AddOpcode ((int)OPCODES.OP_RETURN, m_lookahead.line, 0);
 			Match (';');
 		}
 		
@@ -599,7 +618,7 @@ namespace BrasaTor
 			ScopeUp();
 			while (m_lookahead.type != '}') {
 				Stmt ();
-				if (m_lookahead.type == Token.TK_EOF) {
+				if (m_lookahead.type == (int)TOKEN_ENUM.TK_ENDOFSCRIPT) {
 					m_S.Error (m_lookahead.line, "Unexpected end of script");
 				}
 			}
@@ -609,7 +628,7 @@ namespace BrasaTor
 		
 		public void ExprStmt () {
 			Expr ();
-			AddOpcode (Opcode.OP_POP, m_lookahead.line, 0);
+			AddOpcode ((int)OPCODES.OP_POP, m_lookahead.line, 0);
 			Match (';');
 		}
 
@@ -640,18 +659,18 @@ namespace BrasaTor
 			}
 
 			if (assn == true) {
-				if (m_lookahead.type != Token.TK_ID)
+				if (m_lookahead.type != (int)TOKEN_ENUM.TK_ID)
 					m_S.Error (m_lookahead.line, "Expected identifier");
 
 				int varid = GetVarID();
 				int line = m_lookahead.line;
 
-				Match (Token.TK_ID);
+				Match ((int)TOKEN_ENUM.TK_ID);
 				Match (assnop);
 				// A compound assignment loads the old value first, so "a -= b" computes a - b and
 				// not b - a.
 				if (assntype != 0) {
-					AddOpcode (Opcode.OP_LOAD, line, varid);
+					AddOpcode ((int)OPCODES.OP_GETVAR, line, varid);
 				}
 				// Recursing into AssignExpr makes assignment right-associative: a = b = c.
 				AssignExpr ();
@@ -660,7 +679,7 @@ namespace BrasaTor
 				}
 				// STORE leaves the value on the stack, so an assignment is itself an expression.
 				// ExprStmt pops it afterwards.
-				AddOpcode (Opcode.OP_STORE, line, varid);
+				AddOpcode ((int)OPCODES.OP_SETVAR, line, varid);
 				
 				return;
 			}
@@ -705,43 +724,43 @@ namespace BrasaTor
 		
 		public void UnaryExpr () {
 			int line = m_lookahead.line;
-			int unop = Opcode.OP_NOOP;
+			int unop = (int)OPCODES.OP_NOOP;
 			switch (m_lookahead.type) {
 				case '!':
-					unop = Opcode.OP_LNOT;
+					unop = (int)OPCODES.OP_NOT;
 					break;
 				case '-':
-					unop = Opcode.OP_INEG;
+					unop = (int)OPCODES.OP_NEG;
 					break;
 				case '+':
-					unop = Opcode.OP_ABS;
+					unop = (int)OPCODES.OP_POS;
 					break;
 				case '~':
-					unop = Opcode.OP_NOT;
+					unop = (int)OPCODES.OP_COMP;
 					break;
 				// Prefix increment leaves the new value on the stack, because STORE does not pop
 				// it.
-				case Token.TK_INCR: {
-					Match (Token.TK_INCR);
+				case (int)TOKEN_ENUM.TK_INC: {
+					Match ((int)TOKEN_ENUM.TK_INC);
 					int id = GetVarID();
-					Match (Token.TK_ID);
-					AddOpcode (Opcode.OP_LOAD, line, id);
-					AddOpcode (Opcode.OP_INCR, line, 0);
-					AddOpcode (Opcode.OP_STORE, line, id);
+					Match ((int)TOKEN_ENUM.TK_ID);
+					AddOpcode ((int)OPCODES.OP_GETVAR, line, id);
+					AddOpcode ((int)OPCODES.OP_INC, line, 0);
+					AddOpcode ((int)OPCODES.OP_SETVAR, line, id);
 					return;
 				}
-				case Token.TK_DECR: {
-					Match (Token.TK_DECR);
+				case (int)TOKEN_ENUM.TK_DEC: {
+					Match ((int)TOKEN_ENUM.TK_DEC);
 					int id = GetVarID();
-					Match (Token.TK_ID);
-					AddOpcode (Opcode.OP_LOAD, line, id);
-					AddOpcode (Opcode.OP_DECR, line, 0);
-					AddOpcode (Opcode.OP_STORE, line, id);
+					Match ((int)TOKEN_ENUM.TK_ID);
+					AddOpcode ((int)OPCODES.OP_GETVAR, line, id);
+					AddOpcode ((int)OPCODES.OP_DEC, line, 0);
+					AddOpcode ((int)OPCODES.OP_SETVAR, line, id);
 					return;
 				}
 			}
 
-			if (unop != Opcode.OP_NOOP) {
+			if (unop != (int)OPCODES.OP_NOOP) {
 				Match (m_lookahead.type);
 				UnaryExpr ();
 				AddOpcode (unop, line, 0);
@@ -749,29 +768,29 @@ namespace BrasaTor
 			}
 
 			// check for postfix ++/--
-			if (m_lookahead.type == Token.TK_ID) {
-				if (m_lookahead2.type == Token.TK_INCR) {
+			if (m_lookahead.type == (int)TOKEN_ENUM.TK_ID) {
+				if (m_lookahead2.type == (int)TOKEN_ENUM.TK_INC) {
 					int id = GetVarID();
-					Match (Token.TK_ID);
-					Match (Token.TK_INCR);
-					AddOpcode (Opcode.OP_LOAD, line, id);
+					Match ((int)TOKEN_ENUM.TK_ID);
+					Match ((int)TOKEN_ENUM.TK_INC);
+					AddOpcode ((int)OPCODES.OP_GETVAR, line, id);
 					// DUP keeps the old value. After STORE, POP drops the new copy, so x++ gives
 					// the value from before the increment.
-					AddOpcode (Opcode.OP_DUP, line, 0);
-					AddOpcode (Opcode.OP_INCR, line, 0);
-					AddOpcode (Opcode.OP_STORE, line, id);
-					AddOpcode (Opcode.OP_POP, line, 0);
+					AddOpcode ((int)OPCODES.OP_DUP, line, 0);
+					AddOpcode ((int)OPCODES.OP_INC, line, 0);
+					AddOpcode ((int)OPCODES.OP_SETVAR, line, id);
+					AddOpcode ((int)OPCODES.OP_POP, line, 0);
 					return;
 				}
-				else if (m_lookahead2.type == Token.TK_DECR) {
+				else if (m_lookahead2.type == (int)TOKEN_ENUM.TK_DEC) {
 					int id = GetVarID();
-					Match (Token.TK_ID);
-					Match (Token.TK_DECR);
-					AddOpcode (Opcode.OP_LOAD, line, id);
-					AddOpcode (Opcode.OP_DUP, line, 0);
-					AddOpcode (Opcode.OP_DECR, line, 0);
-					AddOpcode (Opcode.OP_STORE, line, id);
-					AddOpcode (Opcode.OP_POP, line, 0);
+					Match ((int)TOKEN_ENUM.TK_ID);
+					Match ((int)TOKEN_ENUM.TK_DEC);
+					AddOpcode ((int)OPCODES.OP_GETVAR, line, id);
+					AddOpcode ((int)OPCODES.OP_DUP, line, 0);
+					AddOpcode ((int)OPCODES.OP_DEC, line, 0);
+					AddOpcode ((int)OPCODES.OP_SETVAR, line, id);
+					AddOpcode ((int)OPCODES.OP_POP, line, 0);
 					return;
 				}
 			}
@@ -780,7 +799,7 @@ namespace BrasaTor
 		}
 		
 		public void BasicExpr () {
-			if (m_lookahead.type == Token.TK_ID) {
+			if (m_lookahead.type == (int)TOKEN_ENUM.TK_ID) {
 				if (m_lookahead2.type == '(') {
 					int line = m_lookahead.line;
 					Identifier id = (Identifier)m_ids[m_lookahead.id];
@@ -789,7 +808,7 @@ namespace BrasaTor
 					}
 					int id_ = id.id;
 
-					Match (Token.TK_ID);
+					Match ((int)TOKEN_ENUM.TK_ID);
 					Match ('(');
 
 					int param = 0;
@@ -817,18 +836,18 @@ namespace BrasaTor
 					}
 
 					// call
-					AddOpcode (Opcode.OP_CALL, line, (int)Function.MakeWord ((uint)id_, (uint)param));
+					AddOpcode ((int)OPCODES.OP_CALL, line, (int)Function.MakeWord ((uint)id_, (uint)param));
 				}
 				else {
-					AddOpcode (Opcode.OP_LOAD, m_lookahead.line, GetVarID ());
-					Match (Token.TK_ID);
+					AddOpcode ((int)OPCODES.OP_GETVAR, m_lookahead.line, GetVarID ());
+					Match ((int)TOKEN_ENUM.TK_ID);
 				}
 			}
-			else if (m_lookahead.type == Token.TK_NUM) {
-				// Constants use ZERO with the literal value as the operand, and the number comes
-				// from the token's id field.
-				AddOpcode (Opcode.OP_ZERO, m_lookahead.line, m_lookahead.id);
-				Match (Token.TK_NUM);
+			else if (m_lookahead.type == (int)TOKEN_ENUM.TK_CONST) {
+				// Constants use PUSH with the constant's index as the operand, which comes from
+				// the token's id field.
+				AddOpcode ((int)OPCODES.OP_PUSH, m_lookahead.line, m_lookahead.id);
+				Match ((int)TOKEN_ENUM.TK_CONST);
 			}
 			else if (m_lookahead.type == '(') {
 				Match ('(');
@@ -841,8 +860,8 @@ namespace BrasaTor
 		}
 		
 		public int GetVarID () {
-			if (m_lookahead.type != Token.TK_ID) {
-				Match (Token.TK_ID);
+			if (m_lookahead.type != (int)TOKEN_ENUM.TK_ID) {
+				Match ((int)TOKEN_ENUM.TK_ID);
 			}
 
 			Identifier var = (Identifier)m_ids[m_lookahead.id];
