@@ -223,7 +223,7 @@ namespace BrasaTor
 		/// </summary>
 		public int Step (int steps) 
 		{
-			while(--steps > 0)
+			while(steps-- > 0)
 			{
 				// A nonzero answer to WAIT_QUERY means the wait is over; the callback is cleared
 				// and execution resumes in this same step.
@@ -261,12 +261,12 @@ namespace BrasaTor
 				case (int)OPCODES.OP_DUP:
 					m_stack.Push(m_stack.Top());
 					break;
-				// Only values above zero count as true: 3 gives 0, while both 0 and -2 give 1.
+				// Any non-zero value counts as true: 3 and -2 give 0, while 0 gives 1.
 				case (int)OPCODES.OP_NOT: 
 				{
 					Value a = (Value)m_stack.Top();
 					float f = a.GetNum();
-					m_stack.Top(new Value((f > 0.0f) ? 0.0f : 1.0f));
+					m_stack.Top(new Value((f != 0.0f) ? 0.0f : 1.0f));
 					break;
 				}
 				case (int)OPCODES.OP_NEG:
@@ -551,21 +551,20 @@ namespace BrasaTor
 				case (int)OPCODES.OP_JMP:
 					m_currcode = (uint) (int) m_labels[op.val];
 					continue;
-				// Only a value above zero counts as true here, so a negative condition falls
-				// through.
+				// Any non-zero value counts as true here, so a negative condition jumps.
 				case (int)OPCODES.OP_JT:
 				{
 					float f = ((Value) m_stack.Top()).GetNum();
 					m_stack.Pop();
-					if (f > 0.0f) 
+					if (f != 0.0f) 
 					{
 						m_currcode = (uint) (int) m_labels[op.val];
 						continue;
 					}
 					break;
 				}
-				// Jumps only on an exact zero. A negative value therefore takes neither OP_JT nor
-				// OP_JF.
+				// Jumps only on an exact zero. A negative value therefore counts as true, as in
+				// OP_JT.
 				case (int)OPCODES.OP_JF:
 				{
 					float f = ((Value) m_stack.Top()).GetNum();
@@ -694,7 +693,7 @@ namespace BrasaTor
 		{
 			PrilaRoStack temp = new PrilaRoStack();
 
-			while(--top > 0 && m_stack.Size() > 0) 
+			while(top-- > 0 && m_stack.Size() > 0) 
 			{
 				temp.Push(m_stack.Top());
 				m_stack.Pop();
