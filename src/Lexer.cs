@@ -141,11 +141,11 @@ namespace BrasaTor
                             for (i = 0; i < 3; i++)
                             {
                                 tmp[i] = (char)m_char;
-                                if (m_char2 < '0' || m_char2 > '7') { i++; break; }
+                                if (i == 2 || m_char2 < '0' || m_char2 > '7') { i++; break; }
                                 NextChar();
                             }
                             tmp[i] = '\0';
-                            Int32.Parse(new string(tmp));
+                            realchar = (char)Convert.ToInt32(new string(tmp, 0, i), 8);
                             break;
                         default: m_S.Error(m_line, m_char + ": Unrecognized escape sequence"); break;
                     }
@@ -187,12 +187,21 @@ namespace BrasaTor
             return m_S.AddConst(value);
         }
 
-        // octal numbers are not read; always yields the constant 0
+        // reads an octal number
         private int ReadOctConst()
         {
-            // Reached with the first octal digit consumed; the remaining digits are read later as
-            // a separate decimal constant.
-            string value = "0";
+            string value = "";
+
+            while (true)
+            {
+                value += (char)m_char;
+
+                if (char.IsLetterOrDigit((char)m_char2)) NextChar();
+                else break;
+            }
+
+            // Stored in decimal text form, e.g. "17" becomes "15".
+            value = "" + Convert.ToInt32(value, 8);
 
             return m_S.AddConst(value);
         }
@@ -241,9 +250,8 @@ namespace BrasaTor
                 else break;
             }
 
-            // The result of ToLower is discarded, so keyword and identifier matching is
-            // case-sensitive.
-            tmp.ToLower();
+            // Names are lower-cased, so keywords and identifiers match in any case.
+            tmp = tmp.ToLower();
 
             // do a hash lookup on the keyword list
 
@@ -373,6 +381,7 @@ namespace BrasaTor
                         // Both NextChar calls skip "0x", leaving m_char on the first hex digit.
                         if (m_char2 == 'x') { NextChar(); NextChar(); tok = new Token((int)TOKEN_ENUM.TK_CONST, ReadHexConst()); return tok; }
                         else if (m_char2 >= '0' && m_char2 <= '7') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_CONST, ReadOctConst()); return tok; }
+                        else if (m_char2 == '.') { tok = new Token((int)TOKEN_ENUM.TK_CONST, ReadDecConst()); return tok; }
                         else { tok = new Token((int)TOKEN_ENUM.TK_CONST, 1); return tok; }
 
                     case '1':

@@ -199,7 +199,7 @@ namespace BrasaTor
 				return 0;
 
 			string lname = name;
-			lname.ToLower();
+			lname = lname.ToLower();
 
 			Function f = new Function();
 			f.name = lname;
