@@ -18,10 +18,10 @@ class ConsoleOutputter : Outputter
     public override int Write(string line) { Console.WriteLine(line); return 1; }
 }
 
-static class Program
+public static class Program
 {
     // Pops its arguments (the last one is on top) and writes them joined by spaces.
-    static int Print(State s, int count, object user)
+    public static int Print(State s, int count, object user)
     {
         string[] args = new string[count];
         for (int i = count - 1; i >= 0; i--)

@@ -96,7 +96,7 @@ print(""not reached"");
             s.AddFunc("exact", Join, 2, PARAM_LIMIT.PARAMS_EXACT, null);
             s.AddFunc("least", Join, 2, PARAM_LIMIT.PARAMS_MIN, null);
             s.AddFunc("most", Join, 2, PARAM_LIMIT.PARAMS_MAX, null);
-            s.AddFunc("print", Host.Print, 1, PARAM_LIMIT.PARAMS_MIN, null);
+            s.AddFunc("print", Program.Print, 1, PARAM_LIMIT.PARAMS_MIN, null);
             ListOutputter output = new ListOutputter();
             if (s.Create(new StringInputter(script), output, null) == 0)
                 return 0;

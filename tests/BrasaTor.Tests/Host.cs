@@ -24,23 +24,13 @@ namespace BrasaTor.Tests
         public override int Write(string line) { Lines.Add(line); return 1; }
     }
 
-    // A host as the example is: a print function, Create, then Step until it returns 0.
+    // A host as the example is: the example's print function, Create, then Step until it returns 0.
     static class Host
     {
-        public static int Print(State s, int count, object user)
-        {
-            string[] args = new string[count];
-            for (int i = count - 1; i >= 0; i--)
-                args[i] = s.Pop().GetStr();
-            s.Output(string.Join(" ", args));
-            s.Push(new Value(""));
-            return 1;
-        }
-
         public static State Create(string script, ListOutputter output)
         {
             State s = new State();
-            s.AddFunc("print", Print, 1, PARAM_LIMIT.PARAMS_MIN, null);
+            s.AddFunc("print", Program.Print, 1, PARAM_LIMIT.PARAMS_MIN, null);
             Assert.Equal(1, s.Create(new StringInputter(script), output, null));
             return s;
         }

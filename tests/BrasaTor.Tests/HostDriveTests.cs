@@ -40,7 +40,7 @@ namespace BrasaTor.Tests
             State s = new State();
             s.AddFunc("wait", (st, count, user) => { st.SetWaitFunc(wait, null); st.Push(new Value("")); return 1; },
                 0, PARAM_LIMIT.PARAMS_EXACT, null);
-            s.AddFunc("print", Host.Print, 1, PARAM_LIMIT.PARAMS_MIN, null);
+            s.AddFunc("print", Program.Print, 1, PARAM_LIMIT.PARAMS_MIN, null);
             ListOutputter output = new ListOutputter();
             Assert.Equal(1, s.Create(new StringInputter("wait(); print(\"after\");"), output, null));
 

@@ -9,7 +9,7 @@ namespace BrasaTor.Tests
         public void NamesOctalsAndFractionsLex()
         {
             State s = new State();
-            s.AddFunc("Print", Host.Print, 1, PARAM_LIMIT.PARAMS_MIN, null);
+            s.AddFunc("Print", Program.Print, 1, PARAM_LIMIT.PARAMS_MIN, null);
             ListOutputter output = new ListOutputter();
             Assert.Equal(1, s.Create(new StringInputter(@"VAR A = 010, b = 017;
 While (a < 9) a++;
