@@ -21,7 +21,7 @@ namespace BrasaTor
 	
 		public PrilaRoStack (PrilaRoStack s)
 		{
-			stack = new Stack(s.Stack);
+			stack = (Stack)s.Stack.Clone();
 		}
 
 		public void Push (object item)

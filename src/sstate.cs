@@ -706,7 +706,11 @@ namespace BrasaTor
 			m_callstack.Clear();
 			m_pages.Clear();
 
-			m_stack = new PrilaRoStack(temp);
+			while(!temp.Empty()) 
+			{
+				m_stack.Push(temp.Top());
+				temp.Pop();
+			}
 		}
 
 		/// <summary>
@@ -958,6 +962,7 @@ namespace BrasaTor
 		private void Init()
 		{
 			m_num = 0.0f;
+			m_str = "";
 
 			m_strok = m_numok = m_isnumok = true;
 		}

@@ -9,7 +9,8 @@ namespace BrasaTor.Tests
         [Fact]
         public void CallFuncRunsAScriptFunction()
         {
-            State s = Host.Create("function sub(a, b) { return a - b; }", new ListOutputter());
+            State s = Host.Create("var g = 1; function sub(a, b) { return a - b; } function isa() { return g == \"a\"; }",
+                new ListOutputter());
             s.Push(new Value(10));
             s.Push(new Value(3));
             Assert.Equal(1, s.CallFunc("sub", 2));
@@ -17,6 +18,16 @@ namespace BrasaTor.Tests
                 s.Step(1);
             Assert.Equal(7, s.Pop().GetNum());
             Assert.Equal(0, s.CallFunc("nosuch", 0));
+            // g is still unassigned: its declaration has not run.
+            Assert.Equal(1, s.CallFunc("isa", 0));
+            for (int i = 0; i < 100 && !s.Done(); i++)
+                s.Step(1);
+            Assert.Equal(0, s.Pop().GetNum());
+
+            PrilaRoStack stack = new PrilaRoStack();
+            stack.Push(1);
+            stack.Push(2);
+            Assert.Equal(2, new PrilaRoStack(stack).Top());
         }
 
         [Fact]
