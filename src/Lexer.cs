@@ -108,13 +108,13 @@ namespace BrasaTor
                         case 'v': realchar = '\v'; break;
                         case '?': realchar = '?'; break;
                         case '\\': realchar = '\\'; break;
-                        case 'x':        // no check for hex for now
+                        case 'x':        // only hex digits are taken
                             char[] hexnum = new char[3];
                             int i = 0;
                             // At most two digits are taken, so "\x414" gives 'A' followed by '4'.
                             for (i = 0; i < 2; i++)
                             {
-                                if (char.IsLetterOrDigit((char)m_char2))
+                                if (char.IsAsciiHexDigit((char)m_char2))
                                 {
                                     hexnum[i] = (char)m_char2;
                                     NextChar();
@@ -174,14 +174,14 @@ namespace BrasaTor
             {
                 value += (char)m_char;
 
-                // Any letter or digit is consumed, so a non-hex letter reaches Int32.Parse and
-                // makes it throw.
+                // Any letter or digit is consumed; a non-hex letter is reported as an error.
                 if (char.IsLetterOrDigit((char)m_char2)) NextChar();
                 else break;
             }
 
             // Stored in decimal text form, e.g. "ff" becomes "255".
-            int tmp = Int32.Parse(value, NumberStyles.HexNumber);
+            int tmp;
+            if (!Int32.TryParse(value, NumberStyles.HexNumber, null, out tmp)) m_S.Error(m_line, value + ": Bad hex constant");
             value = "" + tmp;
 
             return m_S.AddConst(value);
@@ -196,7 +196,7 @@ namespace BrasaTor
             {
                 value += (char)m_char;
 
-                if (char.IsLetterOrDigit((char)m_char2)) NextChar();
+                if (m_char2 >= '0' && m_char2 <= '7') NextChar();
                 else break;
             }
 
@@ -227,7 +227,7 @@ namespace BrasaTor
                 total++;
 
                 // A trailing period is taken, so "5." is stored as "5.".
-                if ((m_char2 >= '0' && m_char2 <= '9') || m_char2 == '.') NextChar();
+                if ((m_char2 >= '0' && m_char2 <= '9') || (m_char2 == '.' && !period)) NextChar();
                 else break;
             }
 

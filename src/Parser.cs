@@ -190,7 +190,9 @@ namespace BrasaTor
 
 			if (m_lookahead.type == (int)TOKEN_ENUM.TK_ELSE) {
 				Match ((int)TOKEN_ENUM.TK_ELSE);
+				ScopeUp();
 				Stmt();
+				ScopeDown();
 			}
 
 			// The exit label is set even when there is no else, in which case it directly follows

@@ -71,11 +71,14 @@ namespace HatTimer
             // Stop must follow Start; without a Start, startTime is 0 and the result is the whole
             // counter value in seconds.
             lastFrameTime = TimeElapsed;
+            avTime++;
             // To see if we are supposed to reset the averages yet
             if (((double)(stopTime - avStartTime) / (double)frequency) >= 1.0)
             {
-                averageFrameTime = lastFrameTime;
+                // The first Stop has no window yet, so it takes the frame's own time.
+                averageFrameTime = avStartTime == 0 ? lastFrameTime : (double)(stopTime - avStartTime) / (double)frequency / avTime;
                 avStartTime = stopTime;
+                avTime = 0;
             }
         }
         // Amount off time elapsed
