@@ -110,7 +110,7 @@ namespace BrasaTor
 				Stmt ();
 			}
 
-			// The ABORT at the end means execution stops after the top-level code instead of
+			// The OP_DONE at the end means execution stops after the top-level code instead of
 			// running into the appended function bodies.
 			AddOpcode ((int)OPCODES.OP_DONE, m_lookahead.line, 0);
 			
@@ -179,7 +179,7 @@ namespace BrasaTor
 			Match ('(');
 			Expr ();
 			Match (')');
-			// JFALSE jumps over the then-branch. The JMP after it skips the else-branch. Both
+			// OP_JF jumps over the then-branch. The OP_JMP after it skips the else-branch. Both
 			// labels land on NOOPs, so a jump always has an opcode to target.
 			AddOpcode ((int)OPCODES.OP_JF, m_lookahead.line, falselabel);
 			ScopeUp();
@@ -249,7 +249,7 @@ namespace BrasaTor
 			int line3 = m_lookahead.line;
 			Match (')');
 			Match (';');
-			// JTRUE jumps back to the body start. Continue goes to the condition, not to the body,
+			// OP_JT jumps back to the body start. Continue goes to the condition, not to the body,
 			// so a do-loop still tests before repeating.
 			AddOpcode ((int)OPCODES.OP_JT, line3, loop);
 			m_S.SetLabel (exitlabel, AddOpcode ((int)OPCODES.OP_NOOP, line3, 0));
@@ -679,7 +679,7 @@ namespace BrasaTor
 				if (assntype != 0) {
 					AddOpcode (assntype, line, varid);
 				}
-				// STORE leaves the value on the stack, so an assignment is itself an expression.
+				// OP_SETVAR leaves the value on the stack, so an assignment is itself an expression.
 				// ExprStmt pops it afterwards.
 				AddOpcode ((int)OPCODES.OP_SETVAR, line, varid);
 				
@@ -740,7 +740,7 @@ namespace BrasaTor
 				case '~':
 					unop = (int)OPCODES.OP_COMP;
 					break;
-				// Prefix increment leaves the new value on the stack, because STORE does not pop
+				// Prefix increment leaves the new value on the stack, because OP_SETVAR does not pop
 				// it.
 				case (int)TOKEN_ENUM.TK_INC: {
 					Match ((int)TOKEN_ENUM.TK_INC);
@@ -776,7 +776,7 @@ namespace BrasaTor
 					Match ((int)TOKEN_ENUM.TK_ID);
 					Match ((int)TOKEN_ENUM.TK_INC);
 					AddOpcode ((int)OPCODES.OP_GETVAR, line, id);
-					// DUP keeps the old value. After STORE, POP drops the new copy, so x++ gives
+					// OP_DUP keeps the old value. After OP_SETVAR, OP_POP drops the new copy, so x++ gives
 					// the value from before the increment.
 					AddOpcode ((int)OPCODES.OP_DUP, line, 0);
 					AddOpcode ((int)OPCODES.OP_INC, line, 0);
