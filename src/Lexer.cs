@@ -382,7 +382,7 @@ namespace BrasaTor
                         if (m_char2 == 'x') { NextChar(); NextChar(); tok = new Token((int)TOKEN_ENUM.TK_CONST, ReadHexConst()); return tok; }
                         else if (m_char2 >= '0' && m_char2 <= '7') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_CONST, ReadOctConst()); return tok; }
                         else if (m_char2 == '.') { tok = new Token((int)TOKEN_ENUM.TK_CONST, ReadDecConst()); return tok; }
-                        else { tok = new Token((int)TOKEN_ENUM.TK_CONST, 1); return tok; }
+                        else { tok = new Token((int)TOKEN_ENUM.TK_CONST, State.ZERO_CONST_ID); return tok; }
 
                     case '1':
                     case '2':

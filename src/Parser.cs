@@ -32,10 +32,10 @@ namespace BrasaTor
 		}
 
 		public void NextTok () {
-			// Type -2 on the second lookahead marks an empty pipeline, so the first call fills
+			// Type UNKNOWN on the second lookahead marks an empty pipeline, so the first call fills
 			// both slots. Later calls shift the second token into the first and read one new
 			// token.
-			if (m_lookahead2.type == -2) {
+			if (m_lookahead2.type == Globals.UNKNOWN) {
 				m_lookahead = m_L.GetTokWrapper();
 				m_lookahead2 = m_L.GetTokWrapper();
 			}
@@ -370,7 +370,7 @@ namespace BrasaTor
 					Expr ();
 				}
 				else {
-					AddOpcode ((int)OPCODES.OP_PUSH, line, 0);
+					AddOpcode ((int)OPCODES.OP_PUSH, line, State.NULL_CONST_ID);
 				}
 
 				id = (Identifier)m_ids[i];
@@ -489,7 +489,7 @@ namespace BrasaTor
 				// register a new function
 				findex = m_S.AddPrilaRoScriptFunc (id_name, params_, (uint)deflabel, true);
 				if (findex == -1) {
-					m_S.Error (line, "Can't add '" + id_name + "' - Reached " + 65536u + "-function limit");
+					m_S.Error (line, "Can't add '" + id_name + "' - Reached " + Function.MAX_FUNCS + "-function limit");
 				}
 
 				id = (Identifier)m_ids[i];
@@ -514,7 +514,7 @@ namespace BrasaTor
 			m_infunc = false;
 
 			// Falling off the end of a body returns 0, the same as a bare "return;".
-			AddOpcode ((int)OPCODES.OP_PUSH, line, 0);
+			AddOpcode ((int)OPCODES.OP_PUSH, line, State.NULL_CONST_ID);
 			AddOpcode ((int)OPCODES.OP_RETURN, line, 0);
 			ScopeDown();
 			
@@ -582,7 +582,7 @@ namespace BrasaTor
 			// label.
 			int findex = m_S.AddPrilaRoScriptFunc (id_name, params_, 0, false);
 			if (findex == -1) {
-				m_S.Error (line, "Can't add '" + id_name + "' - Reached " + 65536u + "-function limit");
+				m_S.Error (line, "Can't add '" + id_name + "' - Reached " + Function.MAX_FUNCS + "-function limit");
 			}
 
 			id = (Identifier)m_ids[i];
@@ -605,7 +605,7 @@ namespace BrasaTor
 			Match ((int)TOKEN_ENUM.TK_RETURN);
 			
 			if (m_lookahead.type == ';') {
-				AddOpcode ((int)OPCODES.OP_PUSH, m_lookahead.line, 0);
+				AddOpcode ((int)OPCODES.OP_PUSH, m_lookahead.line, State.NULL_CONST_ID);
 			}
 			else {
 				Expr ();

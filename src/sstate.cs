@@ -193,9 +193,9 @@ namespace BrasaTor
 		/// </summary>
 		public int AddFunc(string name, Function.FUNC func, int lparams, PARAM_LIMIT limittype, object user)
 		{
-			if(m_funcs.Size() >= 0x10000)
+			if(m_funcs.Size() >= Function.MAX_FUNCS)
 				return 0;
-			if(func == null || lparams < 0 || (int)limittype < 0 || (int)limittype > 2)
+			if(func == null || lparams < 0 || (int)limittype < 0 || (int)limittype > (int)PARAM_LIMIT.PARAMS_EXACT)
 				return 0;
 
 			string lname = name;
@@ -775,7 +775,7 @@ namespace BrasaTor
 
 		public int AddPrilaRoScriptFunc(String name, int lparams, uint calllabel, bool baked)
 		{
-			if(m_funcs.Size() >= 0x10000)
+			if(m_funcs.Size() >= Function.MAX_FUNCS)
 				return -1;
 
 			Function func = new Function();
@@ -902,7 +902,7 @@ namespace BrasaTor
 
 		public Token(String def)
 		{
-			type = -2;
+			type = Globals.UNKNOWN;
 			id = 0;
 			line = 0;
 		}
@@ -933,7 +933,7 @@ namespace BrasaTor
 		/// </summary>
 		public static String GetTokenName(int tk)
 		{
-			if (tk < 256) 
+			if (tk < (int)TOKEN_ENUM.TK_ENDOFSCRIPT) 
 			{
 				String name = "" + ((char) tk);
 				return name;
