@@ -211,7 +211,6 @@ namespace BrasaTor
         {
             string value = "";
             bool period = false;
-            int total = 0;
 
             while (true)
             {
@@ -224,7 +223,6 @@ namespace BrasaTor
                 }
 
                 value += (char)m_char;
-                total++;
 
                 // A trailing period is taken, so "5." is stored as "5.".
                 if ((m_char2 >= '0' && m_char2 <= '9') || (m_char2 == '.' && !period)) NextChar();
@@ -307,13 +305,13 @@ namespace BrasaTor
 
                     case '/':
                         if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_DIVE); return tok; }
-                        else if (m_char2 == '/') { NextChar(); while ((char)m_char2 != '\n' && m_char2 != Globals.ENDOFSCRIPT) NextChar(); }   //  ignore line comment
+                        else if (m_char2 == '/') { NextChar(); while (m_char2 != '\n' && m_char2 != Globals.ENDOFSCRIPT) NextChar(); }   //  ignore line comment
                         else if (m_char2 == '*') { NextChar(); EatSlashStarComment(); }                     // ignore /* */ comment
                         else { tok = new Token('/'); return tok; }
                         break;
 
                     // A '#' starts a comment that runs to the end of the line, the same as "//".
-                    case '#': while ((char)m_char2 != '\n' && m_char2 != Globals.ENDOFSCRIPT) NextChar(); break;
+                    case '#': while (m_char2 != '\n' && m_char2 != Globals.ENDOFSCRIPT) NextChar(); break;
 
                     case '%':
                         if (m_char2 == '=') { NextChar(); tok = new Token((int)TOKEN_ENUM.TK_MODE); return tok; }

@@ -50,7 +50,7 @@ namespace BrasaTor
 
 		public bool Empty ()
 		{
-			return (stack.Count == 0) ? true : false;
+			return stack.Count == 0;
 		}
 	
 		public int Size ()

@@ -198,8 +198,7 @@ namespace BrasaTor
 			if(func == null || lparams < 0 || (int)limittype < 0 || (int)limittype > (int)PARAM_LIMIT.PARAMS_EXACT)
 				return 0;
 
-			string lname = name;
-			lname = lname.ToLower();
+			string lname = name.ToLower();
 
 			Function f = new Function();
 			f.name = lname;
@@ -289,7 +288,7 @@ namespace BrasaTor
 				{
 					Value a = (Value)m_stack.Top();
 					float f = a.GetNum();
-					m_stack.Top(new Value((int)(~((int) f))));
+					m_stack.Top(new Value(~(int) f));
 					break;
 				}
 				case (int)OPCODES.OP_INC:
@@ -1150,7 +1149,7 @@ namespace BrasaTor
 		
 		public PrilaRoVector(PrilaRoVector v) 
 		{
-			vector = new ArrayList((ICollection)v.vector);
+			vector = new ArrayList(v.vector);
 		}
 
 		public int Size () 
