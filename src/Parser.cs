@@ -808,7 +808,7 @@ namespace BrasaTor
 					if (id.type != ID_TYPE.ID_FUNC && id.type != ID_TYPE.ID_PROTO) {
 						m_S.Error (m_lookahead.line, id.name + " is not a function");
 					}
-					int id_ = id.id;
+					int func_id = id.id;
 
 					Match ((int)TOKEN_ENUM.TK_ID);
 					Match ('(');
@@ -829,7 +829,7 @@ namespace BrasaTor
 
 					// Calls to a prototype go through the same entry, so argument counts are
 					// checked against the prototype.
-					Function f = (Function)m_S.m_funcs[id_];
+					Function f = (Function)m_S.m_funcs[func_id];
 
 					if (((f.limittype == PARAM_LIMIT.PARAMS_EXACT) && (param != f.lparams))
 						|| ((f.limittype == PARAM_LIMIT.PARAMS_MIN) && (param < f.lparams))
@@ -838,7 +838,7 @@ namespace BrasaTor
 					}
 
 					// call
-					AddOpcode ((int)OPCODES.OP_CALL, line, (int)Function.MakeWord ((uint)id_, (uint)param));
+					AddOpcode ((int)OPCODES.OP_CALL, line, (int)Function.MakeWord ((uint)func_id, (uint)param));
 				}
 				else {
 					AddOpcode ((int)OPCODES.OP_GETVAR, m_lookahead.line, GetVarID ());
